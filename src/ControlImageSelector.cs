@@ -17,6 +17,8 @@ public class ControlImageSelector : MonoBehaviour
 			// destroying still visits every child.
 			Object.Destroy(transform.GetChild(i).gameObject);
 		}
+
+		SetupPanels();
 	}
 
 	public	void	Selected(int sceneId)

@@ -534,7 +534,7 @@ public class JigsawPieceCreator : MonoBehaviour
 
 				sideStep = (1.0f - piece.left.plugEnd) / (this.sideSmoothness + 1);
 
-				start = piece.top.plugEnd + sideStep;
+				start = piece.left.plugEnd + sideStep;
 
 				for (int i = 0; i < this.sideSmoothness; i++)
 				{

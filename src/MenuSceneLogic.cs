@@ -9,7 +9,7 @@ public class MenuSceneLogic : MonoBehaviour
 	/// <summary>
 	/// A save file must start with this value, followed by a version no higher than SAVE_VERSION.
 	/// </summary>
-	private const uint MAGIC = 0x75256533;
+	private const uint MAGIC = 0x75265533;
 	private const int SAVE_VERSION = 1;
 
 	public	static	MenuSceneLogic	CurrentInstance;

@@ -11,6 +11,10 @@ public class SceneSelector : MonoBehaviour {
 	public float spacing = 0.2f;
 	public int thumbnailsPerRow = 4;
 	public int maxImages = 16;
+
+	void Start() {
+		SetupThumbs();
+	}
  	
 	/// <summary>
 	/// Places thumbnails left to right in rows of thumbnailsPerRow, going downward from y =

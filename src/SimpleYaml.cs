@@ -23,25 +23,28 @@ public class SimpleYaml {
 			string key = parts[0];
 			string value = parts[1].Trim();
 			if(key.Trim().Length == 0) continue;
+			while(objStack.Count > 0) {
+				// Each nesting level needs four more leading spaces. A line with less
+				// indentation closes sections until it fits.
+				string check = string.Empty.PadRight(objStack.Count*4, ' ');
+				if(key.StartsWith(check)) {
+					break;
+				} else {
+					objStack.Pop();
+				}
+			}
 			if(value.Length == 0) {
 				//We are a header
 				objStack.Push(key.Trim());
 			} else {
 				//We are a value
 
-				while(objStack.Count > 0) {
-					// Each nesting level needs four more leading spaces. A value line with less
-					// indentation closes sections until it fits.
-					string check = string.Empty.PadRight(objStack.Count*4, ' ');
-					if(key.StartsWith(check)) {
-						break;
-					} else {
-						objStack.Pop();
-					}
-				}
 				if(objStack.Count > 0) {
-					// A repeated full key throws from Dictionary.Add.
-					values.Add(string.Join (".", objStack.ToArray()) + "." + key.Trim(), value.Trim());
+					// A repeated full key throws from Dictionary.Add. The stack lists the innermost
+					// section first, so it is reversed to join from the outermost.
+					string[] sections = objStack.ToArray();
+					System.Array.Reverse(sections);
+					values.Add(string.Join (".", sections) + "." + key.Trim(), value.Trim());
 				} else {
 					values.Add(key.Trim(), value.Trim());
 				}

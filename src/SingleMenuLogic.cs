@@ -4,8 +4,6 @@ using System.IO;
 using System;
 using System.Security.Cryptography;
 using System.Collections.Generic;
-using SimpleJSON;
-using BitStrap;
 
 /// <summary>
 /// Shows one menu panel at a time. Every other panel is parked at InactivePos, and all panels ease
