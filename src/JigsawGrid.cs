@@ -129,11 +129,11 @@ public class JigsawGrid
 			}
 		}
 
-		// A knob stays within 0.29 of the smaller cell side from its edge, so two knobs facing each
+		// A knob stays within 0.24 of the smaller cell side from its edge, so two knobs facing each
 		// other across the narrowest piece never meet.
-		float headRadius = cell * (0.07f + 0.05f * Mathf.Clamp(rotation, 0, 1.2f) / 1.2f);
-		float neck = cell * 0.05f;
-		float baseHalf = cell * 0.09f;
+		float headRadius = cell * (0.06f + 0.04f * Mathf.Clamp(rotation, 0, 1.2f) / 1.2f);
+		float neck = cell * 0.04f;
+		float baseHalf = cell * 0.08f;
 
 		JigsawEdge[,] horizontal = new JigsawEdge[width, height + 1];
 		JigsawEdge[,] vertical = new JigsawEdge[width + 1, height];
