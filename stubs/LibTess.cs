@@ -30,16 +30,16 @@ namespace LibTessDotNet
 
 		public void AddContour(ContourVertex[] vertices, ContourOrientation orientation = ContourOrientation.Original) { contours.Add(vertices); }
 
-		/// <summary>Triangulates the first contour, with repeated points dropped; polySize must be 3.</summary>
+		/// <summary>Triangulates the first contour, with repeated (closer than 1e-5) points dropped; polySize must be 3.</summary>
 		public void Tessellate(WindingRule rule, ElementType type, int polySize)
 		{
 			var points = new List<Coordinate>();
 			foreach (ContourVertex v in contours[0])
 			{
 				var c = new Coordinate(v.Position.X, v.Position.Y);
-				if (points.Count == 0 || !points[points.Count - 1].Equals2D(c)) points.Add(c);
+				if (points.Count == 0 || points[points.Count - 1].Distance(c) > 1e-5) points.Add(c);
 			}
-			if (points.Count > 1 && points[0].Equals2D(points[points.Count - 1])) points.RemoveAt(points.Count - 1);
+			if (points.Count > 1 && points[0].Distance(points[points.Count - 1]) <= 1e-5) points.RemoveAt(points.Count - 1);
 			var verts = new List<ContourVertex>();
 			var index = new Dictionary<Coordinate, int>();
 			var elements = new List<int>();
