@@ -103,8 +103,9 @@ namespace UnityEngine
 			MethodInfo m = Find(c.GetType(), name);
 			if (m == null) return false;
 			object r;
+			// As in the engine, a script's exception is logged and the frame goes on.
 			try { r = m.Invoke(c, null); }
-			catch (TargetInvocationException e) { throw e.InnerException; }
+			catch (TargetInvocationException e) { Debug.LogError(e.InnerException); return true; }
 			if (r is IEnumerator && c is MonoBehaviour) ((MonoBehaviour)c).StartCoroutine((IEnumerator)r);
 			return true;
 		}
