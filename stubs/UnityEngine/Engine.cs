@@ -308,7 +308,6 @@ namespace UnityEngine
 		public static float scrollWheel;
 		static bool wasHeld;
 
-		public static int touchCount { get { return touches.Length; } }
 		public static bool GetMouseButton(int button) { return button == 0 && mouseHeld; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseHeld && !wasHeld; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && !mouseHeld && wasHeld; }
@@ -364,7 +363,6 @@ namespace UnityEngine
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out int v) ? v : defaultValue; }
 		public static void SetInt(string key, int value) { Values[key] = value; }
-		public static void DeleteAll() { Values.Clear(); }
 		public static IEnumerable<string> Dump() { return Values.OrderBy(p => p.Key).Select(p => p.Key + "=" + p.Value); }
 
 		public static void Save()
@@ -377,7 +375,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.Error.WriteLine(message); }
-		public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0) { }
 	}

@@ -25,7 +25,6 @@ namespace UnityEngine
 		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { return a + (b - a) * Mathf.Clamp01(t); }
-		public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
 		public override string ToString() { return string.Format("({0:F2}, {1:F2})", x, y); }
 	}
 
@@ -51,7 +50,6 @@ namespace UnityEngine
 		public override bool Equals(object o) { return o is Vector3 && this == (Vector3)o; }
 		public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() << 2 ^ z.GetHashCode() >> 2; }
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return a + (b - a) * Mathf.Clamp01(t); }
-		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
 		public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
 		public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
 		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
@@ -214,7 +212,6 @@ namespace UnityEngine
 		Vector3 ext;
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; ext = size * 0.5f; }
 		public Vector3 size { get { return ext * 2; } set { ext = value * 0.5f; } }
-		public Vector3 extents { get { return ext; } set { ext = value; } }
 		public Vector3 min { get { return center - ext; } }
 		public Vector3 max { get { return center + ext; } }
 		public void SetMinMax(Vector3 min, Vector3 max) { ext = (max - min) * 0.5f; center = min + ext; }

@@ -62,8 +62,6 @@ namespace UnityEngine
 			return map[original];
 		}
 
-		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-
 		static GameObject Clone(GameObject src, Dictionary<Object, Object> map)
 		{
 			var go = new GameObject(src.name);
@@ -196,11 +194,6 @@ namespace UnityEngine
 		public T GetComponent<T>() where T : class { return go.GetComponent<T>(); }
 		public T[] GetComponents<T>() where T : class { return go.GetComponents<T>(); }
 		public T[] GetComponentsInChildren<T>() where T : class { return go.GetComponentsInChildren<T>(); }
-		public T GetComponentInChildren<T>() where T : class
-		{
-			T[] all = go.GetComponentsInChildren<T>();
-			return all.Length > 0 ? all[0] : null;
-		}
 	}
 
 	public class Behaviour : Component
@@ -226,8 +219,6 @@ namespace UnityEngine
 			MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			return StartCoroutine((IEnumerator)m.Invoke(this, null));
 		}
-
-		public void StopAllCoroutines() { coroutines.Clear(); }
 	}
 
 	public class Transform : Component, IEnumerable
