@@ -76,7 +76,7 @@ public class MenuSceneLogic : MonoBehaviour
 					StartCoroutine(__LoadMusic());
 				}
 
-				source.mute = PlayerPrefs.GetInt("music") == 0;
+				source.mute = PlayerPrefs.GetInt("music", 1) == 0;
 			}
 		}
 

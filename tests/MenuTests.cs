@@ -15,6 +15,7 @@ public class MenuTests
 		Assert.False(Harness.Named("MusicToggle").GetComponent<UIToggle>().value);
 		Assert.NotNull(music.clip);
 		Assert.True(music.isPlaying);
+		Assert.False(music.mute);
 
 		Program.Set(Harness.Named("MusicToggle"), "1");
 		Program.Set(Harness.Named("RaisedToggle"), "1");
