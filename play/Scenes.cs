@@ -90,7 +90,7 @@ public static class Scenes
 		logic.PieceTilting = new[] { Add<UIToggle>("TiltToggle", new Vector3(-3, 1.5f, 0), selector) };
 
 		// Picture grid and its panel prefab.
-		GameObject panel = Engine.MakePrefab(Obj("ImageSelectorPanel", Vector3.zero));
+		GameObject panel = Obj("ImageSelectorPanel", Vector3.zero);
 		ControlImageSelectorPanel panelLogic = panel.AddComponent<ControlImageSelectorPanel>();
 		panelLogic.ImageTexture = Add<UITexture>("Thumbnail", Vector3.zero, panel);
 		panelLogic.Star1 = Add<UISprite>("Star1", new Vector3(-0.4f, -0.7f, 0), panel);
@@ -142,7 +142,7 @@ public static class Scenes
 		previewCamera.AddComponent<RenderTargetTweaker>();
 
 		// Saved games.
-		GameObject loadPanel = Engine.MakePrefab(Obj("LoadGamePanel", Vector3.zero));
+		GameObject loadPanel = Obj("LoadGamePanel", Vector3.zero);
 		ControlLoadGamePanel loadLogic = loadPanel.AddComponent<ControlLoadGamePanel>();
 		loadLogic.ImageTexture = Add<UITexture>("Thumbnail", Vector3.zero, loadPanel);
 		loadLogic.Label = Add<UILabel>("Label", new Vector3(1, 0, 0), loadPanel);
@@ -243,11 +243,7 @@ public static class Scenes
 		load.MenuLogic = logic;
 		logic.LoadCallback = load;
 
-		GameObject thumb = Engine.MakePrefab(Obj("Thumb", Vector3.zero));
-		thumb.AddComponent<MeshFilter>();
-		thumb.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = "Thumb" };
-		thumb.AddComponent<BoxCollider>().size = new Vector3(1, 1, 0.1f);
-		thumb.AddComponent<SelectorThumb>();
+		GameObject thumb = Engine.MakePrefab(Quad<SelectorThumb>("Thumb", Vector3.zero).gameObject);
 		SceneSelector scenes = Add<SceneSelector>("SceneSelector", Vector3.zero, logic.SelectImage.gameObject);
 		scenes.QuadPrefab = thumb.transform;
 		scenes.menuLogic = logic;

@@ -58,7 +58,7 @@ namespace LibTessDotNet
 				{
 					Coordinate[] tri = result.GetGeometryN(i).Coordinates;
 					for (int k = 0; k < 3; k++)
-						elements.Add(index.TryGetValue(tri[k].Copy(), out int at) ? at : -1);
+						elements.Add(index.TryGetValue(tri[k], out int at) ? at : -1);
 				}
 			}
 			Vertices = verts.ToArray();

@@ -246,10 +246,7 @@ namespace UnityEngine
 				bool miss = false;
 				for (int a = 0; a < 3 && !miss; a++)
 				{
-					float o = a == 0 ? ray.origin.x : a == 1 ? ray.origin.y : ray.origin.z;
-					float d = a == 0 ? ray.direction.x : a == 1 ? ray.direction.y : ray.direction.z;
-					float lo = a == 0 ? b.min.x : a == 1 ? b.min.y : b.min.z;
-					float hi = a == 0 ? b.max.x : a == 1 ? b.max.y : b.max.z;
+					float o = ray.origin[a], d = ray.direction[a], lo = b.min[a], hi = b.max[a];
 					if (Math.Abs(d) < 1e-9f) { miss = o < lo || o > hi; continue; }
 					float t1 = (lo - o) / d, t2 = (hi - o) / d;
 					near = Math.Max(near, Math.Min(t1, t2));
