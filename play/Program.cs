@@ -180,7 +180,7 @@ public static class Program
 		foreach (UIWidget widget in go.GetComponents<UIWidget>()) Console.WriteLine("  size: " + widget.width + "x" + widget.height);
 		foreach (UITexture tex in go.GetComponents<UITexture>()) if (tex.mainTexture != null) Console.WriteLine("  texture: " + tex.mainTexture.width + "x" + tex.mainTexture.height);
 		foreach (AudioSource audio in go.GetComponents<AudioSource>())
-			Console.WriteLine("  audio: clip " + (audio.clip != null) + " playing " + audio.isPlaying + " mute " + audio.mute);
+			Console.WriteLine("  audio: clip " + (audio.clip != null) + " playing " + audio.isPlaying + " mute " + audio.mute + " delay " + audio.playDelay);
 	}
 
 	public static void Pieces()

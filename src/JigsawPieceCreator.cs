@@ -905,7 +905,7 @@ public class JigsawPieceCreator : MonoBehaviour
         {
             yield return new WaitForEndOfFrame();
             var pos = transform.position;
-            pos.y = Mathf.Lerp(start, targetY, (float)i / (float)frames);
+            pos.y = Mathf.Lerp(start, targetY, (float)(i + 1) / (float)frames);
             transform.position = pos;
         }
     }
@@ -918,7 +918,7 @@ public class JigsawPieceCreator : MonoBehaviour
         {
             yield return new WaitForEndOfFrame();
             var pos = transform.position;
-            pos.x = Mathf.Lerp(start, targetX, (float)i / (float)frames);
+            pos.x = Mathf.Lerp(start, targetX, (float)(i + 1) / (float)frames);
             transform.position = pos;
         }
     }
@@ -997,7 +997,7 @@ public class JigsawPieceCreator : MonoBehaviour
                     {
 						if (PlayerPrefs.GetInt("sound") == 1)
 						{
-							if (GameSettings.pieceDepth == 0.00f)
+							if (pieceDepth == 0.00f)
 							{
                                 this.ConnectSound.mute = false;
 								this.ConnectSound.Play();

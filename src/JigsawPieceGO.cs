@@ -312,11 +312,11 @@ public class JigsawPieceGO : MonoBehaviour
     {   
         if ( this.transform.parent.GetComponent<JigsawPieceGO>() != null)
             {
-            return this;
+            return this.transform.parent.GetComponent<JigsawPieceGO>();
             }
         else
         {
-            return this.transform.parent.GetComponent<JigsawPieceGO>();
+            return this;
         }
     }   
 

@@ -27,7 +27,7 @@ public class JigsawPlugLogic : MonoBehaviour
         // Brings the difference below 180 so 350 against 10 counts as 20 degrees, not 340.
         while (deltaAngle > 180)
         {
-            deltaAngle -= 360;
+            deltaAngle = 360 - deltaAngle;
         }
 
         if (deltaAngle > 45)
@@ -61,7 +61,6 @@ public class JigsawPlugLogic : MonoBehaviour
         // The compound tag stops LateUpdate on the children, and each piece is locked for the
         // length of the animation.
         root.tag = "compound";
-        root.transform.rotation = Quaternion.identity;
 
         Quaternion start = root.transform.rotation;
         // The first stage overshoots the target rotation by 15 degrees along the plug direction

@@ -19,15 +19,17 @@ public class LoadGameButton : MonoBehaviour
 		GameSettings.loadingStream = File.OpenRead(Application.persistentDataPath + "/autosave.ljs");
 		BinaryReader reader = new BinaryReader(GameSettings.loadingStream);
 
-		if (reader.ReadUInt32() != MAGIC)
+		if (GameSettings.loadingStream.Length < 8 || reader.ReadUInt32() != MAGIC)
 		{
 			Debug.LogError("Invalid save file");
+			GameSettings.loadingStream.Close();
 			return;
 		}
 
 		if (reader.ReadInt32() > SAVE_VERSION)
 		{
 			Debug.LogError("Save version too high!");
+			GameSettings.loadingStream.Close();
 			return;
 		}
 

@@ -130,14 +130,15 @@ public class MenuSceneLogic : MonoBehaviour
 	{
 		Debug.Log(file);
 
-		// The stream stays open in GameSettings after this method returns.
+		// A good header leaves the stream open in GameSettings after this method returns.
 		GameSettings.loadingStream = File.OpenRead(file);
 
 		BinaryReader reader = new BinaryReader(GameSettings.loadingStream);
 
-		if(reader.ReadUInt32() != MAGIC)
+		if(GameSettings.loadingStream.Length < 8 || reader.ReadUInt32() != MAGIC)
 		{
 			Debug.LogError("Invalid save file");
+			GameSettings.loadingStream.Close();
 			return;
 		}
 
@@ -147,6 +148,7 @@ public class MenuSceneLogic : MonoBehaviour
 		if(version > SAVE_VERSION)
 		{
 			Debug.LogError("Save version too high!");
+			GameSettings.loadingStream.Close();
 			return;
 		}
 

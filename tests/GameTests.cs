@@ -51,6 +51,13 @@ public class GameTests
 		Harness.PullOut(a, 150, 384);
 		Harness.PullOut(b, 870, 384);
 		Assert.Equal(0, a.gameObject.layer);
+		// A plug turned 200 degrees from its match does not join, even on top of it.
+		Vector3 pulledOut = a.transform.position;
+		a.transform.rotation = Quaternion.Euler(0, 0, 200);
+		a.transform.position += plug.matchingPlug.transform.position - plug.transform.position;
+		Assert.False(plug.AttemptJoin());
+		a.transform.rotation = Quaternion.identity;
+		a.transform.position = pulledOut;
 		Harness.Join(plug);
 
 		Assert.Equal(3, Harness.TopPieces().Length);
