@@ -143,8 +143,8 @@ public class JigsawPieceCreator : MonoBehaviour
 				child.localPosition = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
 			}
 
-		    // Layer 10 is the tray layer, so these pieces go back into the tray.
-		    if (piece.gameObject.layer == 10)
+		    // Pieces saved on the tray layer go back into the tray.
+		    if (piece.gameObject.layer == PieceTray.TRAY_LAYER)
 		    {
                 pieceTray.AddPiece(piece.transform, false, true);		        
 		    }
@@ -358,11 +358,10 @@ public class JigsawPieceCreator : MonoBehaviour
         
 		JigsawGrid grid = new JigsawGrid(this.pieceWidth, this.pieceHeight, XScale, YScale, this.rotation, this.displacement, seed);
         
-        int drawSmoothness = this.plugSmoothness;
 		// The midpoint sample of each plug curve marks where its plug anchor sits. With smoothness
 		// 14 that is sample 7.
-		int plugHalfDraw = Mathf.RoundToInt(drawSmoothness / 2.0f);
-		float drawStep = 1.0f / drawSmoothness;
+		int plugHalfDraw = Mathf.RoundToInt(plugSmoothness / 2.0f);
+		float drawStep = 1.0f / plugSmoothness;
         float sideStep = 0.0f;
         float depth = -pieceDepth;
 
@@ -374,8 +373,8 @@ public class JigsawPieceCreator : MonoBehaviour
 
 			string pieceSTR = string.Empty;
 			List<Vector2> vertices = new List<Vector2>();
-			List<Vector3> decPos = new List<Vector3>();
-			List<Vector3> decDir = new List<Vector3>();
+			List<Vector3> plugPositions = new List<Vector3>();
+			List<Vector3> plugDirections = new List<Vector3>();
 
 			// The outline runs bottomLeft, bottomRight, topRight, topLeft. Bottom and right edges
 			// are sampled from t=1 down to 0 and top and left from 0 up to 1, which keeps one
@@ -397,13 +396,13 @@ public class JigsawPieceCreator : MonoBehaviour
 					start -= sideStep;
 				}
 
-				for (int i = drawSmoothness; i >= 0; i--)
+				for (int i = plugSmoothness; i >= 0; i--)
 				{
 					if (i == plugHalfDraw)
 					{
 						Vector2 pos = piece.bottom.plug.lerp(i * drawStep);
-						decPos.Add(new Vector3(pos.x, pos.y));
-						decDir.Add(new Vector3(0, 1, 0));
+						plugPositions.Add(new Vector3(pos.x, pos.y));
+						plugDirections.Add(new Vector3(0, 1, 0));
 						vertices.Add(pos);
 					}
 					else
@@ -437,13 +436,13 @@ public class JigsawPieceCreator : MonoBehaviour
 					start -= sideStep;
 				}
 
-				for (int i = drawSmoothness; i >= 0; i--)
+				for (int i = plugSmoothness; i >= 0; i--)
 				{
 					if (i == plugHalfDraw)
 					{
 						Vector2 pos = piece.right.plug.lerp(i * drawStep);
-						decPos.Add(new Vector3(pos.x, pos.y));
-						decDir.Add(new Vector3(1, 0, 0));
+						plugPositions.Add(new Vector3(pos.x, pos.y));
+						plugDirections.Add(new Vector3(1, 0, 0));
 						vertices.Add(pos);
 					}
 					else
@@ -477,13 +476,13 @@ public class JigsawPieceCreator : MonoBehaviour
 					start += sideStep;
 				}
 
-				for (int i = 0; i <= drawSmoothness; i++)
+				for (int i = 0; i <= plugSmoothness; i++)
 				{
 					if (i == plugHalfDraw)
 					{
 						Vector2 pos = piece.top.plug.lerp(i * drawStep);
-						decPos.Add(new Vector3(pos.x, pos.y));
-						decDir.Add(new Vector3(0, -1, 0));
+						plugPositions.Add(new Vector3(pos.x, pos.y));
+						plugDirections.Add(new Vector3(0, -1, 0));
 						vertices.Add(pos);
 					}
 					else
@@ -517,13 +516,13 @@ public class JigsawPieceCreator : MonoBehaviour
 					start += sideStep;
 				}
 
-				for (int i = 0; i <= drawSmoothness; i++)
+				for (int i = 0; i <= plugSmoothness; i++)
 				{
 					if (i == plugHalfDraw)
 					{
 						Vector2 pos = piece.left.plug.lerp(i * drawStep);
-						decPos.Add(new Vector3(pos.x, pos.y));
-						decDir.Add(new Vector3(-1, 0, 0));
+						plugPositions.Add(new Vector3(pos.x, pos.y));
+						plugDirections.Add(new Vector3(-1, 0, 0));
 						vertices.Add(pos);
 					}
 					else
@@ -551,13 +550,13 @@ public class JigsawPieceCreator : MonoBehaviour
 
 			var tess = new Tess();
 			var contour = new ContourVertex[vertices.Count];
-			int frame = 0;
+			int contourIndex = 0;
 
             
 			foreach (Vector2 vert in vertices)
 			{
-				contour[frame].Position = new Vec3 { X = vert.x, Y = vert.y };
-				frame++;
+				contour[contourIndex].Position = new Vec3 { X = vert.x, Y = vert.y };
+				contourIndex++;
 			}
 
 			tess.AddContour(contour);
@@ -620,7 +619,7 @@ public class JigsawPieceCreator : MonoBehaviour
             smallestX += ((largestX - smallestX) / 2.0f);
             smallestY += ((largestY - smallestY) / 2.0f);
 
-			int intr = 0;
+			int baseVertex = 0;
 
 			foreach (Triangle tri in outputTriangles)
 			{
@@ -634,16 +633,16 @@ public class JigsawPieceCreator : MonoBehaviour
                 uvs.Add(new Vector2(tri.p1.x / XScale, tri.p1.y / YScale));
                 uvs.Add(new Vector2(tri.p2.x / XScale, tri.p2.y / YScale));
 
-				indices.Add (intr + 0);
-				indices.Add (intr + 1);
-				indices.Add (intr + 2);
+				indices.Add (baseVertex + 0);
+				indices.Add (baseVertex + 1);
+				indices.Add (baseVertex + 2);
 
-				intr += 3;
+				baseVertex += 3;
 			}
 
 			if (pieceDepth > 0.0f)
 			{
-				float stepSize = 0;
+				float xpos = 0;
 				int count = 0;
 				int len = vertices.Count;
 				// The loop runs len+1 times and wraps with modulo, so the side wall closes back on
@@ -656,23 +655,23 @@ public class JigsawPieceCreator : MonoBehaviour
 					// wall slightly flares outward.
 					meshVertices.Add(new Vector3(vertex.x - smallestX, vertex.y - smallestY, 0.0f) * 1.05f);
 
-					uvs.Add(new Vector2(stepSize, 0));
-					uvs.Add(new Vector2(stepSize, 1));
-					stepSize += 0.036f;
+					uvs.Add(new Vector2(xpos, 0));
+					uvs.Add(new Vector2(xpos, 1));
+					xpos += 0.036f;
 
 					// After the first pair, each new front/back pair forms a quad with the
-					// previous pair as two triangles. intr moves on by 2 per outline point.
+					// previous pair as two triangles. baseVertex moves on by 2 per outline point.
 					if (count > 0)
 					{
-						endIndices.Add(intr + 0);
-						endIndices.Add(intr + 1);
-						endIndices.Add(intr + 2);
+						endIndices.Add(baseVertex + 0);
+						endIndices.Add(baseVertex + 1);
+						endIndices.Add(baseVertex + 2);
 
-						endIndices.Add(intr + 3);
-						endIndices.Add(intr + 2);
-						endIndices.Add(intr + 1);
+						endIndices.Add(baseVertex + 3);
+						endIndices.Add(baseVertex + 2);
+						endIndices.Add(baseVertex + 1);
 
-						intr += 2;
+						baseVertex += 2;
 					}
 				}
 			}
@@ -707,10 +706,10 @@ public class JigsawPieceCreator : MonoBehaviour
 
 			// Setup plugs
 
-			for (int i = 0; i < decPos.Count; i++)
+			for (int i = 0; i < plugPositions.Count; i++)
 			{
-				Vector3 pos = decPos[i];
-				Vector3 dir = decDir[i];
+				Vector3 pos = plugPositions[i];
+				Vector3 dir = plugDirections[i];
 				GameObject plugAnchor = new GameObject("Plug");
 				plugAnchor.transform.parent = pieceShapeObject.transform;
 				plugAnchor.transform.localPosition = pos - new Vector3(smallestX, smallestY);
@@ -905,7 +904,7 @@ public class JigsawPieceCreator : MonoBehaviour
         {
             yield return new WaitForEndOfFrame();
             var pos = transform.position;
-            pos.y = Mathf.Lerp(start, targetY, (float)(i + 1) / (float)frames);
+            pos.y = Mathf.Lerp(start, targetY, (i + 1) / (float)frames);
             transform.position = pos;
         }
     }
@@ -918,7 +917,7 @@ public class JigsawPieceCreator : MonoBehaviour
         {
             yield return new WaitForEndOfFrame();
             var pos = transform.position;
-            pos.x = Mathf.Lerp(start, targetX, (float)(i + 1) / (float)frames);
+            pos.x = Mathf.Lerp(start, targetX, (i + 1) / (float)frames);
             transform.position = pos;
         }
     }
@@ -976,7 +975,7 @@ public class JigsawPieceCreator : MonoBehaviour
             {
                 // A piece released over the tray layer goes back into the tray instead of being
                 // joined.
-                if (Dragging.gameObject.layer == 10)
+                if (Dragging.gameObject.layer == PieceTray.TRAY_LAYER)
                 {
                     Debug.Log("Drop in tray");
                     pieceTray.AddPiece(Dragging.transform, false, true);
@@ -1130,16 +1129,16 @@ public class JigsawPieceCreator : MonoBehaviour
                 return;
             }
 
-            // Layer 13 marks the dragged piece and its children. StopDraggingPiece resets them to
-            // 0.
-            Dragging.gameObject.layer = 13;
+            // LAYER_BOTTOM_WORLD marks the dragged piece and its children. StopDraggingPiece resets
+            // them to 0.
+            Dragging.gameObject.layer = (int)ObjectLayer.LAYER_BOTTOM_WORLD;
 
             Ray ray2 = GUICamera.ScreenPointToRay(new Vector2(x1, y1));
 
             RaycastHit hitUI;
 
             // Grouped ("compound") pieces are never placed back in the tray.
-            if (Dragging.tag != "compound" && Physics.Raycast(ray2, out hitUI, 100.0f, (1 << 10)))
+            if (Dragging.tag != "compound" && Physics.Raycast(ray2, out hitUI, 100.0f, (1 << PieceTray.TRAY_LAYER)))
             {
                 pieceTray.SetPieceAt(Dragging.transform, hitUI.point);
             }
@@ -1202,8 +1201,8 @@ public class JigsawPieceCreator : MonoBehaviour
 	}
 
     /// <summary>
-    /// Only objects still on layer 13 are reset, so a piece moved to the tray layer keeps that
-    /// layer.
+    /// Only objects still on LAYER_BOTTOM_WORLD are reset, so a piece moved to the tray layer
+    /// keeps that layer.
     /// </summary>
     private void StopDraggingPiece()
     {
@@ -1212,14 +1211,14 @@ public class JigsawPieceCreator : MonoBehaviour
             return;
         }
 
-        if (Dragging.gameObject.layer == 13)
+        if (Dragging.gameObject.layer == (int)ObjectLayer.LAYER_BOTTOM_WORLD)
         {
             Dragging.gameObject.layer = 0;
         }
 
         for (int i = 0; i < Dragging.transform.childCount; i++)
         {
-            if (Dragging.transform.GetChild(i).gameObject.layer != 13)
+            if (Dragging.transform.GetChild(i).gameObject.layer != (int)ObjectLayer.LAYER_BOTTOM_WORLD)
             {
                 continue;
             }
@@ -1233,11 +1232,11 @@ public class JigsawPieceCreator : MonoBehaviour
     private void StartDraggingPiece(JigsawPieceGO piece)
     {
         Dragging = piece;
-        Dragging.gameObject.layer = 13;
+        Dragging.gameObject.layer = (int)ObjectLayer.LAYER_BOTTOM_WORLD;
 
         for (int i = 0; i < Dragging.transform.childCount; i++)
         {
-            Dragging.transform.GetChild(i).gameObject.layer = 13;
+            Dragging.transform.GetChild(i).gameObject.layer = (int)ObjectLayer.LAYER_BOTTOM_WORLD;
         }
 
         Dragging.PickUp();
