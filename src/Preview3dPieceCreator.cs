@@ -129,13 +129,12 @@ public class Preview3dPieceCreator : MonoBehaviour
 
 		// The preview builds a 3 by 3 grid with a fixed seed, so the same settings always give the
 		// same shape.
-		JigsawGrid grid = new JigsawGrid(3, 3, 3, 3, rotation, displacement, seed:4);
+		JigsawGrid grid = new JigsawGrid(3, 3, w, h, rotation, displacement, seed:4);
 
 
-		int buffersmooth = plugSmoothness;
 		// The plug point is the middle step along the plug curve, e.g. 22 steps give index 11.
-		int pointIndex = Mathf.RoundToInt(buffersmooth/2f);
-		float foreachsmooth = 1f/buffersmooth;
+		int pointIndex = Mathf.RoundToInt(plugSmoothness/2f);
+		float drawStep = 1f/plugSmoothness;
 		float increment = 0;
 					
 			// Index 4 is the centre piece of the 3 by 3 grid.
@@ -159,17 +158,17 @@ public class Preview3dPieceCreator : MonoBehaviour
 					edgeVertices.Add(piece.bottom.side.lerp(pos));
 					pos -= increment;
 				}
-				for(int z = buffersmooth; z >= 0; z--)
+				for(int z = plugSmoothness; z >= 0; z--)
 				{
 					if(z == pointIndex)		// This is the point of the plug. Record it for preview positions!
 					{
-						Vector2 v = piece.bottom.plug.lerp(z * foreachsmooth);
+						Vector2 v = piece.bottom.plug.lerp(z * drawStep);
 						plugVertices.Add(new Vector3(v.x, v.y));
 						edgeVertices.Add(v);
 					}
 					else
 					{
-						edgeVertices.Add(piece.bottom.plug.lerp(z * foreachsmooth));
+						edgeVertices.Add(piece.bottom.plug.lerp(z * drawStep));
 					}
 				}
 				increment = piece.bottom.plugStart/sideSmoothness;
@@ -190,17 +189,17 @@ public class Preview3dPieceCreator : MonoBehaviour
 					edgeVertices.Add(piece.right.side.lerp(pos));
 					pos -= increment;
 				}
-				for(int z = buffersmooth; z >= 0; z--)
+				for(int z = plugSmoothness; z >= 0; z--)
 				{
 					if(z == pointIndex)		// This is the point of the plug. Record it for preview positions!
 					{
-						Vector2 v = piece.right.plug.lerp(z * foreachsmooth);
+						Vector2 v = piece.right.plug.lerp(z * drawStep);
 						plugVertices.Add(new Vector3(v.x, v.y));
 						edgeVertices.Add(v);
 					}
 					else
 					{
-						edgeVertices.Add(piece.right.plug.lerp(z * foreachsmooth));
+						edgeVertices.Add(piece.right.plug.lerp(z * drawStep));
 					}
 				}
 				increment = piece.right.plugStart/sideSmoothness;
@@ -221,17 +220,17 @@ public class Preview3dPieceCreator : MonoBehaviour
 					edgeVertices.Add(piece.top.side.lerp(pos));
 					pos += increment;
 				}
-				for(int z = 0; z <= buffersmooth; z++)
+				for(int z = 0; z <= plugSmoothness; z++)
 				{
 					if(z == pointIndex)		// This is the point of the plug. Record it for preview positions!
 					{
-						Vector2 v = piece.top.plug.lerp(z * foreachsmooth);
+						Vector2 v = piece.top.plug.lerp(z * drawStep);
 						plugVertices.Add(new Vector3(v.x, v.y));
 						edgeVertices.Add(v);
 					}
 					else
 					{
-						edgeVertices.Add(piece.top.plug.lerp(z * foreachsmooth));
+						edgeVertices.Add(piece.top.plug.lerp(z * drawStep));
 					}
 				}
 				increment = (1 - piece.top.plugEnd)/sideSmoothness;
@@ -252,17 +251,17 @@ public class Preview3dPieceCreator : MonoBehaviour
 					edgeVertices.Add(piece.left.side.lerp(pos));
 					pos += increment;
 				}
-				for(int z = 0; z <= buffersmooth; z++)
+				for(int z = 0; z <= plugSmoothness; z++)
 				{
 					if(z == pointIndex)		// This is the point of the plug. Record it for preview positions!
 					{
-						Vector2 v = piece.left.plug.lerp(z * foreachsmooth);
+						Vector2 v = piece.left.plug.lerp(z * drawStep);
 						plugVertices.Add(new Vector3(v.x, v.y));
 						edgeVertices.Add(v);
 					}
 					else
 					{
-						edgeVertices.Add(piece.left.plug.lerp(z * foreachsmooth));
+						edgeVertices.Add(piece.left.plug.lerp(z * drawStep));
 					}
 				}
 				increment = (1 - piece.left.plugEnd)/sideSmoothness;
@@ -278,11 +277,11 @@ public class Preview3dPieceCreator : MonoBehaviour
 			Tess tess = new Tess();
 			ContourVertex[] triangulationContour = new ContourVertex[edgeVertices.Count];
 			
-			int i2 = 0;
+			int contourIndex = 0;
 			foreach(Vector2 v in edgeVertices)
 			{
-				triangulationContour[i2].Position = new Vec3() { X = v.x, Y = v.y };
-				i2++;
+				triangulationContour[contourIndex].Position = new Vec3() { X = v.x, Y = v.y };
+				contourIndex++;
 			}
 
 			tess.AddContour (triangulationContour);
@@ -295,10 +294,10 @@ public class Preview3dPieceCreator : MonoBehaviour
 			{
 				int i0 = tess.Elements[i * 3];
 				int i1 = tess.Elements[i * 3 + 1];
-				int i3 = tess.Elements[i * 3 + 2];
+				int i2 = tess.Elements[i * 3 + 2];
 
 				// An index of -1 marks an unfilled slot, and such triangles are skipped.
-				if(i0 == -1 || i1 == -1 || i3 == -1)
+				if(i0 == -1 || i1 == -1 || i2 == -1)
 				{
 					Debug.Log("Bad triangulation?");
 					continue;				
@@ -309,8 +308,8 @@ public class Preview3dPieceCreator : MonoBehaviour
 									tess.Vertices[i0].Position.Y), 
 					new Vector2(	tess.Vertices[i1].Position.X,
 									tess.Vertices[i1].Position.Y), 
-					new Vector2(	tess.Vertices[i3].Position.X,
-									tess.Vertices[i3].Position.Y)));
+					new Vector2(	tess.Vertices[i2].Position.X,
+									tess.Vertices[i2].Position.Y)));
 			}
 
 			List<Vector3> vertices3d = new List<Vector3>();
@@ -319,34 +318,34 @@ public class Preview3dPieceCreator : MonoBehaviour
 			List<int> extrudeTriangleList = new List<int>();
 
 
-			float xmin2 = Single.MaxValue; float xmax2 = Single.MinValue;
-			float ymin2 = Single.MaxValue; float ymax2 = Single.MinValue;
+			float xmin = Single.MaxValue; float xmax = Single.MinValue;
+			float ymin = Single.MaxValue; float ymax = Single.MinValue;
 			foreach(Triangle tri in trianglesMade)
 			{
-				if(tri.p0.x < xmin2) xmin2 = tri.p0.x;
-				if(tri.p0.y < ymin2) ymin2 = tri.p0.y;
-				if(tri.p1.x < xmin2) xmin2 = tri.p1.x;
-				if(tri.p1.y < ymin2) ymin2 = tri.p1.y;
-				if(tri.p2.x < xmin2) xmin2 = tri.p2.x;
-				if(tri.p2.y < ymin2) ymin2 = tri.p2.y;
-				if(tri.p0.x > xmax2) xmax2 = tri.p0.x;
-				if(tri.p0.y > ymax2) ymax2 = tri.p0.y;
-				if(tri.p1.x > xmax2) xmax2 = tri.p1.x;
-				if(tri.p1.y > ymax2) ymax2 = tri.p1.y;
-				if(tri.p2.x > xmax2) xmax2 = tri.p2.x;
-				if(tri.p2.y > ymax2) ymax2 = tri.p2.y;
+				if(tri.p0.x < xmin) xmin = tri.p0.x;
+				if(tri.p0.y < ymin) ymin = tri.p0.y;
+				if(tri.p1.x < xmin) xmin = tri.p1.x;
+				if(tri.p1.y < ymin) ymin = tri.p1.y;
+				if(tri.p2.x < xmin) xmin = tri.p2.x;
+				if(tri.p2.y < ymin) ymin = tri.p2.y;
+				if(tri.p0.x > xmax) xmax = tri.p0.x;
+				if(tri.p0.y > ymax) ymax = tri.p0.y;
+				if(tri.p1.x > xmax) xmax = tri.p1.x;
+				if(tri.p1.y > ymax) ymax = tri.p1.y;
+				if(tri.p2.x > xmax) xmax = tri.p2.x;
+				if(tri.p2.y > ymax) ymax = tri.p2.y;
 			}
-			// xmin2 and ymin2 become the centre of the bounding box, so the mesh is centred on the
+			// xmin and ymin become the centre of the bounding box, so the mesh is centred on the
 			// origin.
-			xmin2 += (xmax2 - xmin2)/2;
-			ymin2 += (ymax2 - ymin2)/2;
+			xmin += (xmax - xmin)/2;
+			ymin += (ymax - ymin)/2;
 
 			int baseVertex = 0;
 			foreach(Triangle tri in trianglesMade)
 			{
-				vertices3d.Add(new Vector3(tri.p0.x - xmin2, tri.p0.y - ymin2, 0));
-				vertices3d.Add(new Vector3(tri.p1.x - xmin2, tri.p1.y - ymin2, 0));
-				vertices3d.Add(new Vector3(tri.p2.x - xmin2, tri.p2.y - ymin2, 0));
+				vertices3d.Add(new Vector3(tri.p0.x - xmin, tri.p0.y - ymin, 0));
+				vertices3d.Add(new Vector3(tri.p1.x - xmin, tri.p1.y - ymin, 0));
+				vertices3d.Add(new Vector3(tri.p2.x - xmin, tri.p2.y - ymin, 0));
 			
 				// UVs use the uncentred grid coordinates over the 3 by 3 grid, so the centre piece
 				// shows the middle third of the image.
@@ -364,16 +363,16 @@ public class Preview3dPieceCreator : MonoBehaviour
 			if(pieceDepth > 0)
 			{
 				float xpos = 0;
-				int vertYSkip = 0;
-				int firstYVertex = edgeVertices.Count-1;
-				for(vertYSkip = 0; vertYSkip <= firstYVertex; vertYSkip++)
+				int outlineIndex = 0;
+				int lastOutlineIndex = edgeVertices.Count-1;
+				for(outlineIndex = 0; outlineIndex <= lastOutlineIndex; outlineIndex++)
 				{
-					Vector2 v = edgeVertices[vertYSkip];
+					Vector2 v = edgeVertices[outlineIndex];
 			
-					vertices3d.Add(new Vector3(v.x - xmin2, v.y - ymin2, 0));
+					vertices3d.Add(new Vector3(v.x - xmin, v.y - ymin, 0));
 					// The whole vector is scaled by 1.05, so the top ring is also slightly larger
 					// than the outline.
-					vertices3d.Add(new Vector3(v.x - xmin2, v.y - ymin2, (0 + pieceDepth))*1.05f);
+					vertices3d.Add(new Vector3(v.x - xmin, v.y - ymin, pieceDepth)*1.05f);
 					texels.Add(new Vector2(xpos, 0));
 					texels.Add(new Vector2(xpos, 1));
 					// The side texture advances 0.036 in U for each outline point.
@@ -381,7 +380,7 @@ public class Preview3dPieceCreator : MonoBehaviour
 
 					// Each outline point after the first closes a quad with the previous point's
 					// pair, as two triangles.
-					if(vertYSkip > 0)
+					if(outlineIndex > 0)
 					{
 						extrudeTriangleList.Add(baseVertex);
 						extrudeTriangleList.Add(baseVertex + 1);

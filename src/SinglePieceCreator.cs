@@ -108,19 +108,18 @@ public class SinglePieceCreator : MonoBehaviour {
 		float h = 3f;
 		float w = 3f;
 		
-		JigsawGrid grid = new JigsawGrid (3, 3, 3f,3f, rotation , displacement, 4);
+		JigsawGrid grid = new JigsawGrid (3, 3, w,h, rotation , displacement, 4);
 
-		int sp = plugSmoothness;
-		// RoundToInt rounds halves to even. Examples: sp 5 gives mid 2, sp 3 gives mid 2, sp 22
-		// gives mid 11.
-		int mid = Mathf.RoundToInt(sp/2f);
-		float parts = 1f / sp;
-		float progress;
+		// RoundToInt rounds halves to even. Examples: plugSmoothness 5 gives mid 2, 3 gives mid 2,
+		// 22 gives mid 11.
+		int mid = Mathf.RoundToInt(plugSmoothness/2f);
+		float parts = 1f / plugSmoothness;
+		float increment;
 		
 		JigsawPiece p = grid.pieces [4];
 		
 		List<Vector2> points = new List<Vector2> ();
-		List<Vector3> top = new List<Vector3>();
+		List<Vector3> plugVertices = new List<Vector3>();
 		
 		// The outline runs bottom, right, top, left. Bottom and right are sampled from 1 down to
 		// 0, and top and left from 0 up to 1, which forms one continuous loop.
@@ -128,104 +127,104 @@ public class SinglePieceCreator : MonoBehaviour {
 		if (p.bottom.plug != null) {
 			// Samples the straight part between the side's end and plugEnd. Example: plugEnd 0.6
 			// with sideSmoothness 2 gives a step of 0.2, so samples fall at 0.8 and 0.6.
-			progress = (1 - p.bottom.plugEnd) / sideSmoothness;
-			float currentStep = 1 - progress;
+			increment = (1 - p.bottom.plugEnd) / sideSmoothness;
+			float pos = 1 - increment;
 			for(int i = 0; i < sideSmoothness; i++) {
-				points.Add(p.bottom.side.lerp(currentStep));
-				currentStep -= progress;
+				points.Add(p.bottom.side.lerp(pos));
+				pos -= increment;
 			}
-			for (int i = sp; i >= 0; i--) {
+			for (int i = plugSmoothness; i >= 0; i--) {
 				if(i == mid){
 					var v1 = p.bottom.plug.lerp(i*parts);
-					top.Add(new Vector3(v1.x, v1.y));
+					plugVertices.Add(new Vector3(v1.x, v1.y));
 					points.Add (v1);
 				} else {
 					points.Add (p.bottom.plug.lerp (i * parts));
 				}
 			}
-			progress = (p.bottom.plugStart) / sideSmoothness;
+			increment = (p.bottom.plugStart) / sideSmoothness;
 			// Example: plugStart 0.4 with sideSmoothness 2 gives samples at 0.2 and 0.0.
-			currentStep = p.bottom.plugStart-progress;
+			pos = p.bottom.plugStart-increment;
 			for(int i = 0; i < sideSmoothness; i++) {
-				points.Add(p.bottom.side.lerp(currentStep));
-				currentStep -= progress;
+				points.Add(p.bottom.side.lerp(pos));
+				pos -= increment;
 			}
 		}
 		points.Add (p.bottom.side.lerp (0));
 		
 		
 		if (p.right.plug != null) {
-			progress = (1 - p.right.plugEnd) / sideSmoothness;
-			float currentStep = 1 - progress;
+			increment = (1 - p.right.plugEnd) / sideSmoothness;
+			float pos = 1 - increment;
 			for(int i = 0; i < sideSmoothness; i++) {
-				points.Add(p.right.side.lerp(currentStep));
-				currentStep -= progress;
+				points.Add(p.right.side.lerp(pos));
+				pos -= increment;
 			}
-			for (int i = sp; i >= 0; i--) {
+			for (int i = plugSmoothness; i >= 0; i--) {
 				if(i == mid){
 					var v1 = p.right.plug.lerp(i*parts);
-					top.Add(new Vector3(v1.x, v1.y));
+					plugVertices.Add(new Vector3(v1.x, v1.y));
 					points.Add (v1);
 				} else {
 					points.Add (p.right.plug.lerp (i * parts));
 				}
 			}
-			progress = (p.right.plugStart) / sideSmoothness;
-			currentStep = p.right.plugStart-progress;
+			increment = (p.right.plugStart) / sideSmoothness;
+			pos = p.right.plugStart-increment;
 			for(int i = 0; i < sideSmoothness; i++) {
-				points.Add(p.right.side.lerp(currentStep));
-				currentStep -= progress;
+				points.Add(p.right.side.lerp(pos));
+				pos -= increment;
 			}
 		}
 		points.Add(p.right.side.lerp(0f));
 		if (p.top.plug != null) {
 			
-			progress = (p.top.plugStart) / sideSmoothness;
-			float currentStep = progress;
+			increment = (p.top.plugStart) / sideSmoothness;
+			float pos = increment;
 			for(int i = 0; i < sideSmoothness; i++) {
-				points.Add(p.top.side.lerp(currentStep));
-				currentStep += progress;
+				points.Add(p.top.side.lerp(pos));
+				pos += increment;
 			}
-			for (int i = 0; i <= sp; i++) {
+			for (int i = 0; i <= plugSmoothness; i++) {
 				
 				if(i == mid){
 					var v1 = p.top.plug.lerp(i*parts);
-					top.Add(new Vector3(v1.x, v1.y));
+					plugVertices.Add(new Vector3(v1.x, v1.y));
 					points.Add (v1);
 				} else {
 					points.Add (p.top.plug.lerp (i * parts));
 				}
 			}
-			progress = (1 - p.top.plugEnd) / sideSmoothness;
-			currentStep = p.top.plugEnd+progress;
+			increment = (1 - p.top.plugEnd) / sideSmoothness;
+			pos = p.top.plugEnd+increment;
 			for(int i = 0; i < sideSmoothness; i++) {
-				points.Add(p.top.side.lerp(currentStep));
-				currentStep += progress;
+				points.Add(p.top.side.lerp(pos));
+				pos += increment;
 			}
 		}
 		points.Add(p.top.side.lerp(1f));
 		if (p.left.plug != null) {
 			
-			progress = (p.left.plugStart) / sideSmoothness;
-			float currentStep = progress;
+			increment = (p.left.plugStart) / sideSmoothness;
+			float pos = increment;
 			for(int i = 0; i < sideSmoothness; i++) {
-				points.Add(p.left.side.lerp(currentStep));
-				currentStep += progress;
+				points.Add(p.left.side.lerp(pos));
+				pos += increment;
 			}
-			for (int i = 0; i <= sp; i++) {
+			for (int i = 0; i <= plugSmoothness; i++) {
 				if(i == mid){
 					var v1 = p.left.plug.lerp(i*parts);
-					top.Add(new Vector3(v1.x, v1.y));
+					plugVertices.Add(new Vector3(v1.x, v1.y));
 					points.Add (v1);
 				} else {
 					points.Add (p.left.plug.lerp (i * parts));
 				}
 			}
-			progress = (1 - p.left.plugEnd) / sideSmoothness;
-			currentStep = p.left.plugEnd+progress;
+			increment = (1 - p.left.plugEnd) / sideSmoothness;
+			pos = p.left.plugEnd+increment;
 			for(int i = 0; i < sideSmoothness; i++) {
-				points.Add(p.left.side.lerp(currentStep));
-				currentStep += progress;
+				points.Add(p.left.side.lerp(pos));
+				pos += increment;
 			}
 		}
 		points.Add(p.left.side.lerp(1f));
@@ -265,34 +264,34 @@ public class SinglePieceCreator : MonoBehaviour {
 		List<Vector3> verts = new List<Vector3>();	 
 		List<int> faces = new List<int>();
 		List<Vector2> uvs = new List<Vector2> ();
-		List<int> faces2 = new List<int>();
+		List<int> sideFaces = new List<int>();
 		
 		// Bounding box of all triangles. Its centre is subtracted from the vertices so the mesh
 		// sits around its own origin.
-		float mx = float.MaxValue, my = float.MaxValue, mx2 = float.MinValue, my2 = float.MinValue;
+		float xmin = float.MaxValue, ymin = float.MaxValue, xmax = float.MinValue, ymax = float.MinValue;
 		foreach(Triangle t in tris) {
-			if(t.p0.x < mx) mx = t.p0.x;
-			if(t.p0.y < my) my = t.p0.y;
-			if(t.p1.x < mx) mx = t.p1.x;
-			if(t.p1.y < my) my = t.p1.y;
-			if(t.p2.x < mx) mx = t.p2.x;
-			if(t.p2.y < my) my = t.p2.y;
-			if(t.p0.x > mx2) mx2 = t.p0.x;
-			if(t.p0.y > my2) my2 = t.p0.y;
-			if(t.p1.x > mx2) mx2 = t.p1.x;
-			if(t.p1.y > my2) my2 = t.p1.y;
-			if(t.p2.x > mx2) mx2 = t.p2.x;
-			if(t.p2.y > my2) my2 = t.p2.y;
+			if(t.p0.x < xmin) xmin = t.p0.x;
+			if(t.p0.y < ymin) ymin = t.p0.y;
+			if(t.p1.x < xmin) xmin = t.p1.x;
+			if(t.p1.y < ymin) ymin = t.p1.y;
+			if(t.p2.x < xmin) xmin = t.p2.x;
+			if(t.p2.y < ymin) ymin = t.p2.y;
+			if(t.p0.x > xmax) xmax = t.p0.x;
+			if(t.p0.y > ymax) ymax = t.p0.y;
+			if(t.p1.x > xmax) xmax = t.p1.x;
+			if(t.p1.y > ymax) ymax = t.p1.y;
+			if(t.p2.x > xmax) xmax = t.p2.x;
+			if(t.p2.y > ymax) ymax = t.p2.y;
 		}
 		
-		mx += (mx2 - mx) / 2;
-		my += (my2 - my) / 2;
+		xmin += (xmax - xmin) / 2;
+		ymin += (ymax - ymin) / 2;
 
 		int cur = 0;
 		foreach(Triangle t in tris) {
-			verts.Add (new Vector3 (t.p0.x-mx, t.p0.y-my,0));
-			verts.Add (new Vector3 (t.p1.x-mx, t.p1.y-my,0));
-			verts.Add (new Vector3 (t.p2.x-mx, t.p2.y-my,0));
+			verts.Add (new Vector3 (t.p0.x-xmin, t.p0.y-ymin,0));
+			verts.Add (new Vector3 (t.p1.x-xmin, t.p1.y-ymin,0));
+			verts.Add (new Vector3 (t.p2.x-xmin, t.p2.y-ymin,0));
 			// UVs use the unshifted coordinates divided by the 3x3 grid size. This makes the piece
 			// show its own part of the picture. Example: x = 1.5 gives u = 0.5.
 			uvs.Add (new Vector2 (t.p0.x/w,t.p0.y/h));
@@ -312,8 +311,8 @@ public class SinglePieceCreator : MonoBehaviour {
 		// per point.
 		for (i2 = 0; i2 <= points.Count - 1; i2++) {
 			
-			verts.Add (points[i2]-new Vector2 (mx,my));
-			verts.Add (new Vector3 (points[i2].x-mx,points[i2].y-my,pieceDepth)*1.05f);
+			verts.Add (points[i2]-new Vector2 (xmin,ymin));
+			verts.Add (new Vector3 (points[i2].x-xmin,points[i2].y-ymin,pieceDepth)*1.05f);
 			uvs.Add(new Vector2(du,0));
 			uvs.Add(new Vector2(du,1));
 			
@@ -322,12 +321,12 @@ public class SinglePieceCreator : MonoBehaviour {
 			// From the second point on, two triangles join this pair of vertices to the previous
 			// pair. cur starts right after the top-face vertices.
 			if(i2>0) {
-				faces2.Add(cur);
-				faces2.Add(cur+1);
-				faces2.Add(cur+2);
-				faces2.Add(cur+3);
-				faces2.Add(cur+2);
-				faces2.Add(cur+1);
+				sideFaces.Add(cur);
+				sideFaces.Add(cur+1);
+				sideFaces.Add(cur+2);
+				sideFaces.Add(cur+3);
+				sideFaces.Add(cur+2);
+				sideFaces.Add(cur+1);
 				cur += 2;
 			}
 		}
@@ -338,7 +337,7 @@ public class SinglePieceCreator : MonoBehaviour {
 		mesh.subMeshCount = 2;
 		mesh.vertices = verts.ToArray();
 		mesh.SetTriangles(faces.ToArray(), 0);
-		mesh.SetTriangles(faces2.ToArray(), 1);
+		mesh.SetTriangles(sideFaces.ToArray(), 1);
 		mesh.uv = uvs.ToArray ();
 		mesh.Optimize();
 		mesh.RecalculateNormals();
