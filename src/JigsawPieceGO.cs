@@ -176,9 +176,7 @@ public class JigsawPieceGO : MonoBehaviour
                 RaycastHit hit;
                 Vector3 rayDir = new Vector3(0,0,1);
 
-                Vector3 offset = new Vector3(0, 0, 0);
-
-                if (Physics.Raycast(new Ray(this.transform.position + topLeft + offset, rayDir),out hit))
+                if (Physics.Raycast(new Ray(this.transform.position + topLeft, rayDir),out hit))
                 {
                     if ( hit.point.z < zTarget)
                     {
@@ -186,7 +184,7 @@ public class JigsawPieceGO : MonoBehaviour
                     }
                     Debug.DrawLine(this.transform.position + topLeft, hit.point, Color.green );
                 }
-                if (Physics.Raycast(new Ray(this.transform.position + topRight + offset, rayDir), out hit))
+                if (Physics.Raycast(new Ray(this.transform.position + topRight, rayDir), out hit))
                 {
                     if (hit.point.z < zTarget)
                     {
@@ -194,7 +192,7 @@ public class JigsawPieceGO : MonoBehaviour
                     }
                     Debug.DrawLine(this.transform.position + topRight, hit.point, Color.green);
                 }
-                if (Physics.Raycast(new Ray(this.transform.position + bottomLeft + offset, rayDir), out hit))
+                if (Physics.Raycast(new Ray(this.transform.position + bottomLeft, rayDir), out hit))
                 {
                     if (hit.point.z < zTarget)
                     {
@@ -202,7 +200,7 @@ public class JigsawPieceGO : MonoBehaviour
                     }
                     Debug.DrawLine(this.transform.position + bottomLeft, hit.point, Color.green);
                 }
-                if (Physics.Raycast(new Ray(this.transform.position + bottomRight + offset, rayDir), out hit))
+                if (Physics.Raycast(new Ray(this.transform.position + bottomRight, rayDir), out hit))
                 {
                     if (hit.point.z < zTarget)
                     {

@@ -57,7 +57,7 @@ public class JigsawPlugLogic : MonoBehaviour
         Debug.DrawLine(this.transform.position, this.transform.position + new Vector3(this.direction.y, this.direction.x, 0) * 2, Color.green, 4);
         GameObject root = this.transform.parent.gameObject;
         JigsawPieceGO rootJigsawPiece = root.GetComponent<JigsawPieceGO>();
-        JigsawPieceGO matchingPlugGO = matchingPlug.transform.parent.GetComponent<JigsawPieceGO>();
+        JigsawPieceGO matchingPiece = matchingPlug.transform.parent.GetComponent<JigsawPieceGO>();
         // The compound tag stops LateUpdate on the children, and each piece is locked for the
         // length of the animation.
         root.tag = "compound";
@@ -72,7 +72,7 @@ public class JigsawPlugLogic : MonoBehaviour
             end = matchingPlug.transform.rotation;
         }
 
-        matchingPlugGO.locked = true;
+        matchingPiece.locked = true;
         rootJigsawPiece.locked = true;
         
         Vector3 distance = (matchingPlug.transform.position - this.transform.position);
@@ -127,7 +127,7 @@ public class JigsawPlugLogic : MonoBehaviour
 
         rootJigsawPiece.locked = false;
         rootJigsawPiece.Drop();
-        matchingPlugGO.locked = false;
+        matchingPiece.locked = false;
 
         matchingPlug.transform.parent.parent = root.transform;
 

@@ -65,20 +65,20 @@ public class PieceCountSelector : MonoBehaviour
 			width = Mathf.RoundToInt(height*aspect);
 		}
 		
-		int n2 = width*height;
+		int pieceCount = width*height;
 
 		// When partLoaded is set, the count is worked out but stars, label and GameSettings are
 		// left as they are.
 		if(GameSettings.partLoaded != null)
 			return;
 		
-		Star1.gameObject.SetActive(n2 >= Star1Threshold);
-		Star2.gameObject.SetActive(n2 >= Star2Threshold);
-		Star3.gameObject.SetActive(n2 >= Star3Threshold);
+		Star1.gameObject.SetActive(pieceCount >= Star1Threshold);
+		Star2.gameObject.SetActive(pieceCount >= Star2Threshold);
+		Star3.gameObject.SetActive(pieceCount >= Star3Threshold);
 		
 		GameSettings.pieceWidth = width;
 		GameSettings.pieceHeight = height;
 
-		PieceCountLabel.text = n2 + " Pieces";
+		PieceCountLabel.text = pieceCount + " Pieces";
 	}
 }

@@ -90,18 +90,18 @@ public class SingleMenuLogic : MonoBehaviour {
 				PieceStyleRenderContainer.SetActive(true);
 			}
 		}
-		var a = SelectImageActivePos;
+		var selectImageTarget = SelectImageActivePos;
 		if(GameFeatures.instance != null && GameFeatures.instance.MenuVerticalCentering && JigsawLoader.SceneDimensions != null)
 		{
 			// Assumes rows of five. Each row short of six lowers the grid by 1.25 units. Example:
 			// 12 scenes give 3 rows, so the grid moves 3.75 down.
 			int rows = Mathf.CeilToInt(JigsawLoader.SceneDimensions.Length / 5.0f);
-			a = SelectImageActivePos + new Vector3(0,-1.25f,0) * (6-rows);
+			selectImageTarget = SelectImageActivePos + new Vector3(0,-1.25f,0) * (6-rows);
 		}
 		// Each frame covers 14% of the remaining distance. Motion therefore depends on frame rate
 		// and only approaches the target.
 		PlayMenu.transform.position = Vector3.Lerp (PlayMenu.transform.position, CurrentMenu == PlayMenu ? PlayMenuActivePos : InactivePos, 0.14f);
-		SelectImage.transform.position = Vector3.Lerp (SelectImage.transform.position, CurrentMenu == SelectImage ? a : InactivePos, 0.14f);
+		SelectImage.transform.position = Vector3.Lerp (SelectImage.transform.position, CurrentMenu == SelectImage ? selectImageTarget : InactivePos, 0.14f);
 		GameSettingsSlate.transform.position = Vector3.Lerp (GameSettingsSlate.transform.position, CurrentMenu == GameSettingsSlate ? GameSettingsActivePos : InactivePos, 0.14f);
 		if (PieceStyle != null) {
 						PieceStyle.transform.position = Vector3.Lerp (PieceStyle.transform.position, CurrentMenu == PieceStyle ? PieceStyleActivePos : InactivePos, 0.14f);

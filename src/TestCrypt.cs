@@ -11,18 +11,18 @@ public class TestCrypt : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 	   
-	    byte[] t1 = System.IO.File.ReadAllBytes(@"C:\dev\unity\Jigsaw2014\Jigsaw\Packs\" + packName + @".source\pack.yaml");
-	    byte[] t2 = Crypt.basicEncrypt(t1);
+	    byte[] yaml = System.IO.File.ReadAllBytes(@"C:\dev\unity\Jigsaw2014\Jigsaw\Packs\" + packName + @".source\pack.yaml");
+	    byte[] encryptedYaml = Crypt.basicEncrypt(yaml);
 	
-	    byte[] t3 = System.IO.File.ReadAllBytes(@"C:\dev\unity\Jigsaw2014\Jigsaw\Packs\" + packName + @".source\pack.jpg");
-	    byte[] t4 = Crypt.basicEncrypt(t3);
+	    byte[] image = System.IO.File.ReadAllBytes(@"C:\dev\unity\Jigsaw2014\Jigsaw\Packs\" + packName + @".source\pack.jpg");
+	    byte[] encryptedImage = Crypt.basicEncrypt(image);
 	
-	    byte[] t5 = System.IO.File.ReadAllBytes(@"C:\dev\unity\Jigsaw2014\Jigsaw\Packs\" + packName + @".source\payload.zip");
-	    byte[] t6 = Crypt.basicEncrypt(t5);
-	    const int TESTKEY = ((int) 'P' << 24)
-		    | ((int) 'G' << 16)
-		    | ((int) 'I' << 8)
-		    | ((int) 'J');
+	    byte[] payload = System.IO.File.ReadAllBytes(@"C:\dev\unity\Jigsaw2014\Jigsaw\Packs\" + packName + @".source\payload.zip");
+	    byte[] encryptedPayload = Crypt.basicEncrypt(payload);
+	    const int TESTKEY = ('P' << 24)
+		    | ('G' << 16)
+		    | ('I' << 8)
+		    | ('J');
 
 
         // create and write test file
@@ -32,12 +32,12 @@ public class TestCrypt : MonoBehaviour {
 	    // File layout is a 4-byte key, three int32 lengths, then the three encrypted blobs in the
 	    // same order. BinaryWriter writes little-endian.
 	    writer.Write(TESTKEY);
-	    writer.Write(t2.Length);
-	    writer.Write(t4.Length);
-	    writer.Write(t6.Length);
-	    writer.Write(t2);
-	    writer.Write(t4);
-	    writer.Write(t6);
+	    writer.Write(encryptedYaml.Length);
+	    writer.Write(encryptedImage.Length);
+	    writer.Write(encryptedPayload.Length);
+	    writer.Write(encryptedYaml);
+	    writer.Write(encryptedImage);
+	    writer.Write(encryptedPayload);
 	    writer.Flush();
 	    writer.Close();
 	  
