@@ -100,11 +100,11 @@ public class MenuSceneLogic : MonoBehaviour
 		Locked = false;
 	}
 
-	void CallMultiple(Action<UIToggle> toggle, UIToggle[] Toggles)
+	void CallMultiple(Action<UIToggle> action, UIToggle[] Toggles)
 	{
 		for(int i = 0; i < Toggles.Length; i++)
 		{
-			toggle(Toggles[i]);
+			action(Toggles[i]);
 		}
 	}
 

@@ -304,15 +304,15 @@ public class SinglePieceCreator : MonoBehaviour {
 		}
 		
 		float du = 0;
-		int i2;
+		int outlineIndex;
 		
 		// Side wall: each outline point adds a front vertex at depth 0 and a back vertex at
 		// pieceDepth. The back vertex is scaled by 1.05 in x and y as well as z. u advances 0.036
 		// per point.
-		for (i2 = 0; i2 <= points.Count - 1; i2++) {
+		for (outlineIndex = 0; outlineIndex <= points.Count - 1; outlineIndex++) {
 			
-			verts.Add (points[i2]-new Vector2 (xmin,ymin));
-			verts.Add (new Vector3 (points[i2].x-xmin,points[i2].y-ymin,pieceDepth)*1.05f);
+			verts.Add (points[outlineIndex]-new Vector2 (xmin,ymin));
+			verts.Add (new Vector3 (points[outlineIndex].x-xmin,points[outlineIndex].y-ymin,pieceDepth)*1.05f);
 			uvs.Add(new Vector2(du,0));
 			uvs.Add(new Vector2(du,1));
 			
@@ -320,7 +320,7 @@ public class SinglePieceCreator : MonoBehaviour {
 			
 			// From the second point on, two triangles join this pair of vertices to the previous
 			// pair. cur starts right after the top-face vertices.
-			if(i2>0) {
+			if(outlineIndex>0) {
 				sideFaces.Add(cur);
 				sideFaces.Add(cur+1);
 				sideFaces.Add(cur+2);
